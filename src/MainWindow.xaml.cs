@@ -1,0 +1,131 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using Rechenprogramm.Data;
+using Rechenprogramm.Hilfen;
+
+namespace Rechenprogramm;
+
+public partial class MainWindow : Window
+{
+    public MainWindow()
+    {
+        Datenbank.Erstellen();
+        RechnungsSchema.Erstellen();
+        InitializeComponent();
+        // Der erste sichtbare Reiter wird ausgewählt.
+        Reiter.SelectedItem = Reiter.Items.OfType<TabItem>()
+            .First(t => t.Visibility == Visibility.Visible);
+        Reiter.SelectedItem = Reiter.Items.OfType<TabItem>()
+            .First(t => t.Visibility == Visibility.Visible);
+
+        // Tastenfolgen sitzen nicht auf dem Reiterkopf, sondern am ganzen Fenster: gefangen
+        // werden die Tasten unabhängig davon, wo der Fokus steht.
+        PreviewKeyDown += ReiterNavigation;
+    }
+
+    /// <summary>Schließt die Einstellungen – wie das Kreuz im Reiter.</summary>
+    private void EinstellungenSchliessen()
+    {
+        Reiter.SelectedItem = RechnungenTab;
+        RechnungenTab.Focus();
+    }
+
+    private void Schliessen_Click(object sender, RoutedEventArgs e) =>
+        EinstellungenSchliessen();
+
+    /// <summary>
+    /// Ein Klick auf den Kopf der schon geöffneten Einstellungen schließt die Seite und
+    /// führt zurück zu den Rechnungen.
+    /// </summary>
+    private void Reiter_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+    {
+        if (e.OriginalSource is not DependencyObject origin)
+            return;
+        if (KopfReiter(origin) is { } kopf && ReferenceEquals(kopf, EinstellungenTab)
+                                           && EinstellungenTab.IsSelected)
+        {
+            EinstellungenSchliessen();
+            e.Handled = true;
+        }
+    }
+
+    /// <summary>Der Reiterkopf, auf dem dieser Punkt liegt.</summary>
+    private static TabItem? KopfReiter(DependencyObject element)
+    {
+        while (element is not null)
+        {
+            if (element is TabItem item && VisualTreeHelper.GetParent(item) is RechtsTabPanel)
+                return item;
+            element = element is System.Windows.Media.Visual
+                ? VisualTreeHelper.GetParent(element)
+                : LogicalTreeHelper.GetParent(element);
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Tastenfolgen zwischen den Reitern und in den Feldern.
+    /// </summary>
+    private void ReiterNavigation(object sender, KeyEventArgs e)
+    {
+        if (Keyboard.Modifiers != ModifierKeys.None)
+            return;
+
+        // Die Seite der Einstellungen schließt mit Escape wie das Kreuz.
+        if (e.Key == Key.Escape && EinstellungenTab.IsSelected)
+        {
+            EinstellungenSchliessen();
+            e.Handled = true;
+            return;
+        }
+
+        if (Keyboard.FocusedElement is not DependencyObject fokus)
+            return;
+
+        // Nach unten aus dem Reiterkopf in die Seite – der Fokus geht auf ihr erstes Element.
+        if (e.Key == Key.Down && fokus is TabItem kopf)
+        {
+            if (kopf.Content is UIElement seite)
+                seite.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+            e.Handled = true;
+            return;
+        }
+
+        // Nach oben geht es zurück auf den Kopf des aktiven Reiters.
+        if (e.Key != Key.Up)
+            return;
+
+        // Aus einem Textfeld springt nur das mit „Erstes" markierte auf den Reiterkopf.
+        if (fokus is TextBox { Tag: not "Erstes" })
+            return;
+        // Eine Auswahlbox fängt den Pfeil selbst auf und wechselt den Eintrag.
+        if (fokus is ComboBox)
+            return;
+
+        // Von einem Reiterkopf geht es auf den aktiven Reiter der umgebenden Reiterleiste.
+        if (fokus is TabItem fokusReiter)
+        {
+            var control = ItemsControl.ItemsControlFromItemContainer(fokusReiter) as TabControl;
+            var reiter = Vorfahr<TabControl>(control is null ? null : VisualTreeHelper.GetParent(control));
+            if (reiter?.SelectedItem is TabItem erster)
+            {
+                erster.Focus();
+                e.Handled = true;
+            }
+            return;
+        }
+
+        var innenReiter = Vorfahr<TabControl>(fokus);
+        var tabelle = Vorfahr<System.Windows.Controls.DataGrid>(fokus);
+        if (tabelle is not null && tabelle.SelectedIndex > 0)
+            return;
+
+        if (innenReiter?.SelectedItem is TabItem aktiv)
+        {
+            aktiv.Focus();
+            e.Handled = true;
+        }
+    }
+}
