@@ -1,0 +1,156 @@
+// Teil des Stand-ins für den Plattform-Server (siehe Program.cs): die Aufrufe.
+using System.Security.Cryptography;
+using System.Text.Json;
+
+namespace Plattform;
+
+public record Registrierung(string? Firma, string? Benutzer, string? Email, string? Passwort, string? Einladungscode);
+public record Anmeldung(string? Benutzer, string? Passwort);
+public record MandantAenderung(string? Plan, bool? Aktiv);
+
+public static class Server
+{
+    private static readonly string[] Plaene = ["Early", "Basic", "Pro", "VIP"];
+
+    public static WebApplication Bauen(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+        builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNameCaseInsensitive = true);
+        var app = builder.Build();
+        var einstellungen = app.Configuration;
+        var datei = einstellungen["Datei"] ?? "plattform.json";
+        var zustand = Zustand.Laden(datei);
+        var sitzungen = new Dictionary<string, Konto>();
+        var sperre = new SemaphoreSlim(1, 1);
+
+        Konto? admin = null;
+        if (einstellungen["Admin:Benutzer"] is { Length: > 0 } adminName
+            && einstellungen["Admin:Passwort"] is { Length: > 0 } adminPasswort)
+        {
+            admin = new Konto { Benutzer = adminName, Rolle = "Admin" };
+            admin.PasswortSetzen(adminPasswort);
+        }
+
+        // Jeder Aufruf läuft unter der Sperre: der Zustand ist eine Datei, keine Datenbank.
+        app.Use(async (kontext, weiter) =>
+        {
+            await sperre.WaitAsync();
+            try { await weiter(kontext); }
+            finally { sperre.Release(); }
+        });
+
+        Mandant? FirmaVon(Konto k) => zustand.Mandanten.FirstOrDefault(m => m.Id == k.FirmaId);
+
+        IResult Antwort(Konto k)
+        {
+            var token = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
+            sitzungen[token] = k;
+            return Results.Ok(new { token, benutzer = k.Benutzer, rolle = k.Rolle, firma = FirmaVon(k)?.Name ?? "" });
+        }
+
+        void Speichern() => zustand.Speichern(datei);
+
+        // Wer ruft an? Ohne gültige Anmeldung, mit gesperrter Firma oder falscher Rolle: Ablehnung.
+        Konto Wer(HttpContext http, params string[] rollen)
+        {
+            var kopf = http.Request.Headers.Authorization.ToString();
+            if (!kopf.StartsWith("Bearer ") || !sitzungen.TryGetValue(kopf[7..], out var konto))
+                throw new Ablehnung(401, "Bitte melde dich an.");
+            var firma = FirmaVon(konto);
+            if (firma is { Aktiv: false })
+                throw new Ablehnung(403, "Deine Firma ist gesperrt. Bitte wende dich an den Betreiber.");
+            if (rollen.Length > 0 && !rollen.Contains(konto.Rolle))
+                throw new Ablehnung(403, konto.Rolle == "Mitarbeiter"
+                    ? "Als Mitarbeiter kannst du nichts ändern. Änderungen nimmt der Chef vor."
+                    : "Dafür fehlt deinem Konto die Berechtigung.");
+            return konto;
+        }
+
+        app.Use(async (kontext, weiter) =>
+        {
+            try { await weiter(kontext); }
+            catch (Ablehnung a)
+            {
+                kontext.Response.StatusCode = a.Status;
+                await kontext.Response.WriteAsJsonAsync(new { fehler = a.Message });
+            }
+        });
+
+        app.MapPost("/api/registrieren", (Registrierung r) =>
+        {
+            var firma = r.Firma?.Trim() ?? "";
+            var benutzer = r.Benutzer?.Trim() ?? "";
+            if (einstellungen["Einladungscode"] is { Length: > 0 } code && r.Einladungscode?.Trim() != code)
+                throw new Ablehnung(403, "Der Einladungscode stimmt nicht.");
+            if (firma.Length < 2 || benutzer.Length == 0)
+                throw new Ablehnung(400, "Bitte Firma und Benutzername angeben.");
+            if ((r.Passwort?.Length ?? 0) < 10)
+                throw new Ablehnung(400, "Das Passwort muss mindestens 10 Zeichen lang sein.");
+            if (BenutzerVergeben(zustand, admin, benutzer))
+                throw new Ablehnung(409, "Dieser Benutzername ist schon vergeben.");
+            var mandant = new Mandant { Id = Guid.NewGuid(), Name = firma, Email = r.Email?.Trim() ?? "", ErstelltAm = DateTime.UtcNow };
+            var konto = new Konto { Benutzer = benutzer, Rolle = "Chef", FirmaId = mandant.Id };
+            konto.PasswortSetzen(r.Passwort!);
+            zustand.Mandanten.Add(mandant);
+            zustand.Konten.Add(konto);
+            Speichern();
+            return Antwort(konto);
+        });
+
+        app.MapPost("/api/anmelden", (Anmeldung a) =>
+        {
+            var name = a.Benutzer?.Trim() ?? "";
+            var konto = admin != null && Gleich(admin.Benutzer, name)
+                ? admin
+                : zustand.Konten.FirstOrDefault(k => Gleich(k.Benutzer, name));
+            if (konto == null || !konto.PasswortStimmt(a.Passwort ?? ""))
+                throw new Ablehnung(401, "Benutzername oder Passwort ist falsch.");
+            if (FirmaVon(konto) is { Aktiv: false })
+                throw new Ablehnung(403, "Deine Firma ist gesperrt. Bitte wende dich an den Betreiber.");
+            return Antwort(konto);
+        });
+
+        app.MapPost("/api/abmelden", (HttpContext http) =>
+        {
+            Wer(http);
+            sitzungen.Remove(http.Request.Headers.Authorization.ToString()[7..]);
+            return Results.NoContent();
+        });
+
+        app.MapGet("/api/admin/mandanten", (HttpContext http) =>
+        {
+            Wer(http, "Admin");
+            return zustand.Mandanten.Select(m => new
+            {
+                m.Id, m.Name, m.Aktiv, m.ErstelltAm, m.Plan,
+                AnzahlBenutzer = zustand.Konten.Count(k => k.FirmaId == m.Id)
+            });
+        });
+
+        app.MapPut("/api/admin/mandanten/{id:guid}", (HttpContext http, Guid id, MandantAenderung a) =>
+        {
+            Wer(http, "Admin");
+            var m = zustand.Mandanten.FirstOrDefault(m => m.Id == id)
+                    ?? throw new Ablehnung(404, "Diese Firma gibt es nicht.");
+            if (a.Plan != null)
+                m.Plan = Plaene.Contains(a.Plan) ? a.Plan : throw new Ablehnung(400, $"Den Plan \"{a.Plan}\" gibt es nicht.");
+            if (a.Aktiv is bool aktiv)
+                m.Aktiv = aktiv;
+            Speichern();
+            return Results.NoContent();
+        });
+
+        return app;
+    }
+
+    private static bool Gleich(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
+    private static bool BenutzerVergeben(Zustand zustand, Konto? admin, string name) =>
+        (admin != null && Gleich(admin.Benutzer, name)) || zustand.Konten.Any(k => Gleich(k.Benutzer, name));
+}
+
+/// <summary>Eine Ablehnung: wird zu einer 4xx-Antwort mit {"fehler": "…"}.</summary>
+public class Ablehnung(int status, string meldung) : Exception(meldung)
+{
+    public int Status { get; } = status;
+}

@@ -1,0 +1,51 @@
+// Teil des Stand-ins für den Plattform-Server (siehe Program.cs): der gespeicherte Zustand.
+using System.Security.Cryptography;
+using System.Text.Json;
+
+namespace Plattform;
+
+public class Mandant
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; } = "";
+    public string Email { get; set; } = "";
+    public bool Aktiv { get; set; } = true;
+    public DateTime ErstelltAm { get; set; }
+    public string Plan { get; set; } = "Early";
+}
+
+public class Konto
+{
+    public string Benutzer { get; set; } = "";
+    public string Rolle { get; set; } = "";
+    public Guid? FirmaId { get; set; }
+    public string Salz { get; set; } = "";
+    public string Hash { get; set; } = "";
+
+    public void PasswortSetzen(string passwort)
+    {
+        var salz = RandomNumberGenerator.GetBytes(16);
+        Salz = Convert.ToBase64String(salz);
+        Hash = Convert.ToBase64String(Ableiten(passwort, salz));
+    }
+
+    public bool PasswortStimmt(string passwort) =>
+        CryptographicOperations.FixedTimeEquals(Ableiten(passwort, Convert.FromBase64String(Salz)),
+            Convert.FromBase64String(Hash));
+
+    private static byte[] Ableiten(string passwort, byte[] salz) =>
+        Rfc2898DeriveBytes.Pbkdf2(passwort, salz, 100_000, HashAlgorithmName.SHA256, 32);
+}
+
+public class Zustand
+{
+    public List<Mandant> Mandanten { get; set; } = [];
+    public List<Konto> Konten { get; set; } = [];
+
+    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { WriteIndented = true };
+
+    public static Zustand Laden(string datei) =>
+        File.Exists(datei) ? JsonSerializer.Deserialize<Zustand>(File.ReadAllText(datei), Json) ?? new() : new();
+
+    public void Speichern(string datei) => File.WriteAllText(datei, JsonSerializer.Serialize(this, Json));
+}
