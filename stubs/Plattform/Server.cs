@@ -1,6 +1,7 @@
 // Teil des Stand-ins für den Plattform-Server (siehe Program.cs): die Aufrufe.
 using System.Security.Cryptography;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace Plattform;
 
@@ -137,6 +138,82 @@ public static class Server
             if (a.Aktiv is bool aktiv)
                 m.Aktiv = aktiv;
             Speichern();
+            return Results.NoContent();
+        });
+
+        app.MapGet("/api/mitarbeiter", (HttpContext http) =>
+        {
+            var chef = Wer(http, "Chef");
+            return zustand.Konten.Where(k => k.FirmaId == chef.FirmaId).Select(k => new { k.Benutzer, k.Rolle });
+        });
+
+        app.MapPost("/api/mitarbeiter", (HttpContext http, Anmeldung a) =>
+        {
+            var chef = Wer(http, "Chef");
+            var benutzer = a.Benutzer?.Trim() ?? "";
+            if (benutzer.Length == 0)
+                throw new Ablehnung(400, "Bitte einen Benutzernamen angeben.");
+            if ((a.Passwort?.Length ?? 0) < 10)
+                throw new Ablehnung(400, "Das Passwort muss mindestens 10 Zeichen lang sein.");
+            if (BenutzerVergeben(zustand, admin, benutzer))
+                throw new Ablehnung(409, "Dieser Benutzername ist schon vergeben.");
+            var konto = new Konto { Benutzer = benutzer, Rolle = "Mitarbeiter", FirmaId = chef.FirmaId };
+            konto.PasswortSetzen(a.Passwort!);
+            zustand.Konten.Add(konto);
+            Speichern();
+            return Results.NoContent();
+        });
+
+        // Die Daten einer Firma: lesen darf jedes Konto der Firma, ändern nur der Chef.
+        Dictionary<string, SortedDictionary<int, JsonObject>> Daten(HttpContext http, bool aendern)
+        {
+            var konto = aendern ? Wer(http, "Chef") : Wer(http);
+            if (konto.FirmaId is not Guid firma)
+                throw new Ablehnung(403, "Der Betreiber sieht keine Daten der Firmen.");
+            return zustand.Tabellen.TryGetValue(firma, out var tabellen) ? tabellen : zustand.Tabellen[firma] = [];
+        }
+
+        SortedDictionary<int, JsonObject> Tabelle(HttpContext http, string name, bool aendern) =>
+            Daten(http, aendern).TryGetValue(name, out var tabelle) ? tabelle
+                : throw new Ablehnung(404, $"Die Tabelle \"{name}\" gibt es nicht.");
+
+        app.MapPut("/api/datenbank/{tabelle:regex(^[a-z]+$)}", (HttpContext http, string tabelle) =>
+        {
+            if (Daten(http, false).TryAdd(tabelle, []))
+                Speichern();
+            return Results.NoContent();
+        });
+
+        app.MapGet("/api/datenbank/{tabelle}", (HttpContext http, string tabelle) =>
+            Results.Json(Tabelle(http, tabelle, false).Values));
+
+        app.MapGet("/api/datenbank/{tabelle}/{id:int}", (HttpContext http, string tabelle, int id) =>
+            Tabelle(http, tabelle, false).TryGetValue(id, out var zeile)
+                ? Results.Json(zeile)
+                : throw new Ablehnung(404, "Diesen Eintrag gibt es nicht."));
+
+        app.MapPost("/api/datenbank/{tabelle}", (HttpContext http, string tabelle, JsonObject zeile) =>
+        {
+            var zeilen = Tabelle(http, tabelle, true);
+            var id = zeilen.Count == 0 ? 1 : zeilen.Keys.Max() + 1;
+            zeile["id"] = id;
+            zeilen[id] = zeile;
+            Speichern();
+            return Results.Ok(new { id });
+        });
+
+        app.MapPut("/api/datenbank/{tabelle}/{id:int}", (HttpContext http, string tabelle, int id, JsonObject zeile) =>
+        {
+            zeile["id"] = id;
+            Tabelle(http, tabelle, true)[id] = zeile;
+            Speichern();
+            return Results.NoContent();
+        });
+
+        app.MapDelete("/api/datenbank/{tabelle}/{id:int}", (HttpContext http, string tabelle, int id) =>
+        {
+            if (Tabelle(http, tabelle, true).Remove(id))
+                Speichern();
             return Results.NoContent();
         });
 

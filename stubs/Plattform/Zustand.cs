@@ -1,6 +1,7 @@
 // Teil des Stand-ins für den Plattform-Server (siehe Program.cs): der gespeicherte Zustand.
 using System.Security.Cryptography;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 
 namespace Plattform;
 
@@ -41,6 +42,8 @@ public class Zustand
 {
     public List<Mandant> Mandanten { get; set; } = [];
     public List<Konto> Konten { get; set; } = [];
+    /// <summary>Je Firma ihre Tabellen, je Tabelle die Zeilen nach Id.</summary>
+    public Dictionary<Guid, Dictionary<string, SortedDictionary<int, JsonObject>>> Tabellen { get; set; } = [];
 
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { WriteIndented = true };
 

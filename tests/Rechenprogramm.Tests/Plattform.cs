@@ -1,5 +1,7 @@
 using Microsoft.AspNetCore.Builder;
+using Rechenprogramm.Data;
 using Rechenprogramm.Dienste;
+using Rechenprogramm.Models;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -39,11 +41,45 @@ public static class Plattform
     public static string NeueFirma()
     {
         ServerVerbindung.Adresse = Adresse;
+        // Wie App.Abmelden: Verbindung und Zwischenspeicher der Sitzung zurücksetzen.
         ServerVerbindung.Abmelden();
+        FirmaRepository.Zuruecksetzen();
+        DesignRepository.Zuruecksetzen();
         var firma = Neu("Firma");
         var (ok, fehler) = ServerVerbindung.RegistrierenAsync(firma, Neu("chef"), "chef@example.org",
             "geheim-passwort", Einladung).GetAwaiter().GetResult();
         Assert.True(ok, fehler);
         return firma;
     }
+
+    /// <summary>Eine neue Firma mit Tabellen (wie MainWindow) und vollständigen Firmendaten.</summary>
+    public static Firma FirmaMitDaten()
+    {
+        NeueFirma();
+        Datenbank.Erstellen();
+        RechnungsSchema.Erstellen();
+        var firma = new Firma
+        {
+            Firmenname = "Tischlerei Span", Inhaber = "Jana Span", Strasse = "Werkstraße 3", Plz = "12345",
+            Ort = "Holzhausen", Telefon = "0301234567", Email = "info@span.example", Steuernummer = "123/456/78901",
+            UstIdNr = "DE123456789", Bank = "Testbank", Iban = "DE89 3704 0044 0532 0130 00", Bic = "COBADEFFXXX",
+            ZahlungszielTage = 10
+        };
+        FirmaRepository.Speichern(firma);
+        return firma;
+    }
+
+    /// <summary>Ein Entwurf an einen Kunden: 2 Stunden zu 50 € (19 %), 3 Stück zu 10 € (7 %).</summary>
+    public static Rechnung Entwurf(DateTime datum) => new()
+    {
+        Rechnungsdatum = datum,
+        ZahlungszielTage = 14,
+        EmpfaengerName = "Erika Mustermann", EmpfaengerStrasse = "Musterweg 1", EmpfaengerPlz = "54321",
+        EmpfaengerOrt = "Musterstadt", EmpfaengerLand = "Deutschland",
+        Positionen =
+        {
+            new() { Typ = "Arbeitszeit", Leistungstag = datum, Bezeichnung = "Montage", Menge = 2, Einheit = "h", Einzelpreis = 50m },
+            new() { Typ = "Ware", Leistungstag = datum, Bezeichnung = "Buch", Menge = 3, Einheit = "Stk", Einzelpreis = 10m, Steuersatz = 7m },
+        }
+    };
 }
