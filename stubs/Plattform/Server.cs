@@ -217,6 +217,18 @@ public static class Server
             return Results.NoContent();
         });
 
+        app.MapGet("/api/sicherung/export", (HttpContext http) =>
+        {
+            var tabellen = Daten(http, true);   // nur der Chef
+            return Results.Json(new
+            {
+                firma = FirmaVon(Wer(http))!.Name,
+                erstelltAm = DateTime.UtcNow,
+                tabellen = tabellen.ToDictionary(t => t.Key, t => t.Value.Values),
+                eingang = Array.Empty<object>()
+            });
+        });
+
         return app;
     }
 

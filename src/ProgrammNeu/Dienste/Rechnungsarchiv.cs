@@ -36,7 +36,7 @@ public static class Rechnungsarchiv
                 kunden.TryGetValue(r.KundeId ?? -1, out var k);
                 var firma = RechnungenRepository.FirmaDerRechnung(r);
                 var original = ERechnung.OriginalZu(r);
-                var (fehler, _, _) = ERechnung.Pruefen(r, firma, k?.Email ?? "", original);
+                var (fehler, _) = ERechnung.Pruefen(r, firma, k?.Email ?? "", original);
                 if (fehler.Count > 0)
                 {
                     fehlend++;
