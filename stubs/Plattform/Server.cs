@@ -8,6 +8,8 @@ namespace Plattform;
 public record Registrierung(string? Firma, string? Benutzer, string? Email, string? Passwort, string? Einladungscode);
 public record Anmeldung(string? Benutzer, string? Passwort);
 public record MandantAenderung(string? Plan, bool? Aktiv);
+public record EingangImport(string? Dateiname, string? Daten);
+public record Bezahlt(DateTime? BezahltAm);
 
 public static class Server
 {
@@ -217,6 +219,64 @@ public static class Server
             return Results.NoContent();
         });
 
+        // Empfangene E-Rechnungen: nur für den Chef; nichts löscht ein Original.
+        EingangEintrag Eingang(HttpContext http, int id)
+        {
+            var chef = Wer(http, "Chef");
+            return zustand.Eingang.FirstOrDefault(e => e.Id == id && e.FirmaId == chef.FirmaId)
+                   ?? throw new Ablehnung(404, "Diese Eingangsrechnung gibt es nicht.");
+        }
+
+        app.MapGet("/api/eingang", (HttpContext http) =>
+        {
+            var chef = Wer(http, "Chef");
+            return zustand.Eingang.Where(e => e.FirmaId == chef.FirmaId).OrderByDescending(e => e.EingegangenAm)
+                .Select(e => new
+                {
+                    e.Id, Lieferant = e.Detail.Lieferant.Name, Rechnungsnummer = e.Detail.Nummer,
+                    Rechnungsdatum = e.Detail.Datum, e.Detail.Brutto, e.Detail.Zahlbetrag, e.Detail.Waehrung,
+                    e.BezahltAm, e.Dateiname, e.EingegangenAm, e.ImportiertVon,
+                    StatusText = e.BezahltAm != null ? "bezahlt"
+                        : e.Detail.Faelligkeit < DateTime.Today ? "überfällig" : "offen"
+                });
+        });
+
+        app.MapGet("/api/eingang/{id:int}", (HttpContext http, int id) => Eingang(http, id).Detail);
+
+        app.MapGet("/api/eingang/{id:int}/original", (HttpContext http, int id) =>
+            Results.File(Eingang(http, id).Daten, "application/xml"));
+
+        app.MapPost("/api/eingang", (HttpContext http, EingangImport import) =>
+        {
+            var chef = Wer(http, "Chef");
+            byte[] daten;
+            try { daten = Convert.FromBase64String(import.Daten ?? ""); }
+            catch (FormatException) { throw new Ablehnung(400, "Die Datei ist nicht lesbar übertragen worden."); }
+            var detail = XRechnungLeser.Lesen(daten);
+            var frueher = zustand.Eingang.FirstOrDefault(e => e.FirmaId == chef.FirmaId
+                && (e.Daten.AsSpan().SequenceEqual(daten)
+                    || (e.Detail.Nummer == detail.Nummer && e.Detail.Lieferant.Name == detail.Lieferant.Name)));
+            if (frueher != null)
+                throw new Ablehnung(409, $"Die Rechnung {detail.Nummer} von {detail.Lieferant.Name} wurde bereits am " +
+                                         $"{frueher.EingegangenAm.ToLocalTime():dd.MM.yyyy} importiert.");
+            var eintrag = new EingangEintrag
+            {
+                Id = zustand.Eingang.Count == 0 ? 1 : zustand.Eingang.Max(e => e.Id) + 1,
+                FirmaId = chef.FirmaId!.Value, Dateiname = import.Dateiname ?? "", Daten = daten,
+                EingegangenAm = DateTime.UtcNow, ImportiertVon = chef.Benutzer, Detail = detail
+            };
+            zustand.Eingang.Add(eintrag);
+            Speichern();
+            return Results.Ok(new { id = eintrag.Id });
+        });
+
+        app.MapPut("/api/eingang/{id:int}/bezahlt", (HttpContext http, int id, Bezahlt b) =>
+        {
+            Eingang(http, id).BezahltAm = b.BezahltAm?.Date;
+            Speichern();
+            return Results.NoContent();
+        });
+
         app.MapGet("/api/sicherung/export", (HttpContext http) =>
         {
             var tabellen = Daten(http, true);   // nur der Chef
@@ -225,7 +285,10 @@ public static class Server
                 firma = FirmaVon(Wer(http))!.Name,
                 erstelltAm = DateTime.UtcNow,
                 tabellen = tabellen.ToDictionary(t => t.Key, t => t.Value.Values),
-                eingang = Array.Empty<object>()
+                eingang = zustand.Eingang.Where(e => e.FirmaId == Wer(http).FirmaId).Select(e => new
+                {
+                    e.Id, e.Dateiname, e.EingegangenAm, e.ImportiertVon, e.BezahltAm, original = e.Daten
+                })
             });
         });
 

@@ -38,12 +38,26 @@ public class Konto
         Rfc2898DeriveBytes.Pbkdf2(passwort, salz, 100_000, HashAlgorithmName.SHA256, 32);
 }
 
+/// <summary>Eine empfangene E-Rechnung: das Original unverändert, dazu wer sie wann importiert hat.</summary>
+public class EingangEintrag
+{
+    public int Id { get; set; }
+    public Guid FirmaId { get; set; }
+    public string Dateiname { get; set; } = "";
+    public byte[] Daten { get; set; } = [];
+    public DateTime EingegangenAm { get; set; }
+    public string ImportiertVon { get; set; } = "";
+    public DateTime? BezahltAm { get; set; }
+    public EingangDetail Detail { get; set; } = new();
+}
+
 public class Zustand
 {
     public List<Mandant> Mandanten { get; set; } = [];
     public List<Konto> Konten { get; set; } = [];
     /// <summary>Je Firma ihre Tabellen, je Tabelle die Zeilen nach Id.</summary>
     public Dictionary<Guid, Dictionary<string, SortedDictionary<int, JsonObject>>> Tabellen { get; set; } = [];
+    public List<EingangEintrag> Eingang { get; set; } = [];
 
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { WriteIndented = true };
 
