@@ -65,6 +65,16 @@ public partial class MainWindow : Window
         return null;
     }
 
+    /// <summary>Das Element selbst oder sein nächster Vorfahr vom Typ T.</summary>
+    private static T? Vorfahr<T>(DependencyObject? element) where T : DependencyObject
+    {
+        while (element is not null and not T)
+            element = element is Visual
+                ? VisualTreeHelper.GetParent(element)
+                : LogicalTreeHelper.GetParent(element);
+        return element as T;
+    }
+
     /// <summary>
     /// Tastenfolgen zwischen den Reitern und in den Feldern.
     /// </summary>

@@ -89,7 +89,7 @@ namespace Rechenprogramm.Views
                 FlowDocument dokument = Vorschau.ErzeugeDokument(rechnung, mitBriefkopf);
                 string name = (rechnung.Status == "Storno" ? "Stornorechnung" : "Rechnung") + " " + rechnung.Rechnungsnummer;
                 foreach (char c in Path.GetInvalidFileNameChars()) name = name.Replace(c, '_');
-                dialog.PrintDocument(dokument.DocumentPaginator, name);
+                dialog.PrintDocument(((IDocumentPaginatorSource)dokument).DocumentPaginator, name);
             }
             catch (System.Exception ex)
             {

@@ -6,6 +6,11 @@ namespace Rechenprogramm.Dienste;
 public record PlanPunkt(string Status, string Titel, string Beschreibung, string[] Punkte);
 
 /// <summary>
+/// Ein abgeschlossener Entwicklungsstand: Version, Monat, Thema, was neu ist und was besser wurde.
+/// </summary>
+public record Veroeffentlichung(string Version, string Monat, string Titel, string[] Neu, string[] Verbessert);
+
+/// <summary>
 /// Was es im Programm und auf der Plattform gibt und was als Nächstes kommt.
 /// </summary>
 public static class Neuigkeiten
