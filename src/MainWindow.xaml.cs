@@ -3,7 +3,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Rechenprogramm.Data;
+using Rechenprogramm.Dienste;
 using Rechenprogramm.Hilfen;
+using Rechenprogramm.Views;
 
 namespace Rechenprogramm;
 
@@ -14,16 +16,50 @@ public partial class MainWindow : Window
         Datenbank.Erstellen();
         RechnungsSchema.Erstellen();
         InitializeComponent();
+        ReiterNachRolle();
+        Reiter.SelectionChanged += (_, e) =>
+        {
+            if (ReferenceEquals(e.OriginalSource, Reiter)) SeiteAnlegen();
+        };
         // Der erste sichtbare Reiter wird ausgewählt.
         Reiter.SelectedItem = Reiter.Items.OfType<TabItem>()
             .First(t => t.Visibility == Visibility.Visible);
         Reiter.SelectedItem = Reiter.Items.OfType<TabItem>()
             .First(t => t.Visibility == Visibility.Visible);
+        SeiteAnlegen();
 
         // Tastenfolgen sitzen nicht auf dem Reiterkopf, sondern am ganzen Fenster: gefangen
         // werden die Tasten unabhängig davon, wo der Fokus steht.
         PreviewKeyDown += ReiterNavigation;
     }
+
+    /// <summary>
+    /// Der Betreiber sieht Admin und Einstellungen, der Chef alles außer Admin, ein Mitarbeiter
+    /// Rechnungen, Storno und Einstellungen.
+    /// </summary>
+    private void ReiterNachRolle()
+    {
+        var rolle = ServerVerbindung.Rolle;
+        static Visibility Sichtbar(bool ja) => ja ? Visibility.Visible : Visibility.Collapsed;
+        RechnungenTab.Visibility = Sichtbar(rolle != "Admin");
+        StornoTab.Visibility = Sichtbar(rolle != "Admin");
+        EingangTab.Visibility = Sichtbar(rolle == "Chef");
+        AdminTab.Visibility = Sichtbar(rolle == "Admin");
+    }
+
+    /// <summary>Legt die Seite des gewählten Reiters an, wenn er zum ersten Mal offen ist.</summary>
+    private void SeiteAnlegen()
+    {
+        if (Reiter.SelectedItem is TabItem { Content: null } reiter)
+            reiter.Content = SeiteFuer(reiter);
+    }
+
+    private object SeiteFuer(TabItem reiter) =>
+        reiter == RechnungenTab ? new RechnungenView()
+        : reiter == StornoTab ? new StornoView()
+        : reiter == EingangTab ? new EingangView()
+        : reiter == AdminTab ? new AdminView()
+        : new EinstellungenView();
 
     /// <summary>Schließt die Einstellungen – wie das Kreuz im Reiter.</summary>
     private void EinstellungenSchliessen()

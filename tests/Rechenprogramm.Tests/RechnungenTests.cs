@@ -1,6 +1,7 @@
 using Rechenprogramm.Data;
 using Rechenprogramm.Dienste;
 using Rechenprogramm.Models;
+using Rechenprogramm.Views;
 
 namespace Rechenprogramm.Tests;
 
@@ -97,6 +98,10 @@ public class RechnungenTests
         RechnungenRepository.Speichern(rechnung);
         var name = Plattform.Neu("team");
         ServerVerbindung.Senden(HttpMethod.Post, "/api/mitarbeiter", new { benutzer = name, passwort = "team-passwort" });
+        var konten = ServerVerbindung.Holen<List<MitarbeiterZeile>>("/api/mitarbeiter");
+        Assert.Equal(["Chef", "Mitarbeiter"], konten.Select(k => k.Rolle));
+        Assert.Throws<ServerFehler>(() =>
+            ServerVerbindung.Senden(HttpMethod.Post, "/api/mitarbeiter", new { benutzer = name, passwort = "team-passwort" }));
         ServerVerbindung.Abmelden();
 
         var (ok, fehler) = ServerVerbindung.AnmeldenAsync(name, "team-passwort").GetAwaiter().GetResult();
@@ -106,6 +111,7 @@ public class RechnungenTests
         Assert.Equal("Erika Mustermann", Assert.Single(RechnungenUebersicht.Alle()).Empfaenger);
         var abgelehnt = Assert.Throws<ServerFehler>(() => RechnungenRepository.Speichern(rechnung));
         Assert.Contains("Mitarbeiter", abgelehnt.Message);
+        Assert.Throws<ServerFehler>(() => ServerVerbindung.Holen<List<MitarbeiterZeile>>("/api/mitarbeiter"));
 
         ServerVerbindung.Abmelden();
         ServerVerbindung.AnmeldenAsync(Plattform.AdminName, Plattform.AdminPasswort).GetAwaiter().GetResult();

@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using Rechenprogramm.Data;
+using Rechenprogramm.Dienste;
 
 namespace Rechenprogramm.Views;
 
@@ -9,8 +10,22 @@ public partial class EinstellungenView : UserControl
     public EinstellungenView()
     {
         InitializeComponent();
+        foreach (var rb in Menue.Children.OfType<RadioButton>())
+            rb.Visibility = Sichtbar((string)rb.Tag) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+        if (ServerVerbindung.IstAdmin) StammdatenTitel.Visibility = System.Windows.Visibility.Collapsed;
         Zeigen("Konto");
     }
+
+    /// <summary>
+    /// Der Betreiber sieht Konto, Steuerung, Updates, Hilfe und Rechtliches; Sicherungen und
+    /// Mitarbeiter sind dem Chef vorbehalten.
+    /// </summary>
+    private static bool Sichtbar(string seite) => ServerVerbindung.Rolle switch
+    {
+        "Admin" => seite is "Konto" or "Steuerung" or "Updates" or "Hilfe & Kontakt" or "Rechtliches",
+        "Chef" => true,
+        _ => seite is not ("Sicherungen" or "Mitarbeiter")
+    };
 
     private void Wechseln(object sender, System.Windows.RoutedEventArgs e)
     {
