@@ -64,8 +64,10 @@ public partial class MainWindow : Window
     /// <summary>Schließt die Einstellungen – wie das Kreuz im Reiter.</summary>
     private void EinstellungenSchliessen()
     {
-        Reiter.SelectedItem = RechnungenTab;
-        RechnungenTab.Focus();
+        // Zurück zum ersten sichtbaren Reiter: Rechnungen, beim Betreiber Admin.
+        var erster = Reiter.Items.OfType<TabItem>().First(t => t.Visibility == Visibility.Visible);
+        Reiter.SelectedItem = erster;
+        erster.Focus();
     }
 
     private void Schliessen_Click(object sender, RoutedEventArgs e) =>

@@ -13,10 +13,6 @@ public static class ArtikelRepository
     public static void Speichern(Artikel artikel) =>
         artikel.Id = Datenbank.Speichern("artikel", artikel.Id, artikel);
 
-    public static void ArchivierenSetzen(int id, bool archiviert)
-    {
-        var artikel = Datenbank.Eine<Artikel>("artikel", id);
-        artikel.Archiviert = archiviert;
-        Datenbank.Ersetzen("artikel", id, artikel);
-    }
+    public static void ArchivierenSetzen(int id, bool archiviert) =>
+        Datenbank.Aendern<Artikel>("artikel", id, x => x.Archiviert = archiviert);
 }

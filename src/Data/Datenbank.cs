@@ -42,6 +42,14 @@ public static class Datenbank
         return id;
     }
 
+    /// <summary>Lädt eine Zeile, ändert sie und schreibt sie zurück.</summary>
+    public static void Aendern<T>(string tabelle, int id, Action<T> aenderung) where T : notnull
+    {
+        var zeile = Eine<T>(tabelle, id);
+        aenderung(zeile);
+        Ersetzen(tabelle, id, zeile);
+    }
+
     public static void Loeschen(string tabelle, int id) =>
         ServerVerbindung.Senden(HttpMethod.Delete, $"/api/datenbank/{tabelle}/{id}", null);
 }

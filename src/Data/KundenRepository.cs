@@ -12,10 +12,6 @@ public static class KundenRepository
     public static void Speichern(Kunde kunde) =>
         kunde.Id = Datenbank.Speichern("kunden", kunde.Id, kunde);
 
-    public static void ArchivierenSetzen(int id, bool archiviert)
-    {
-        var kunde = Datenbank.Eine<Kunde>("kunden", id);
-        kunde.Archiviert = archiviert;
-        Datenbank.Ersetzen("kunden", id, kunde);
-    }
+    public static void ArchivierenSetzen(int id, bool archiviert) =>
+        Datenbank.Aendern<Kunde>("kunden", id, x => x.Archiviert = archiviert);
 }
