@@ -183,4 +183,29 @@ public class RechnungenTests
         Assert.Empty(KundenRepository.Alle(false));
         Assert.Equal("Bau AG", Assert.Single(KundenRepository.Alle(true)).Anzeigename);
     }
+
+    [Fact]
+    public void DesignMitBriefkopfBildWirdGespeichertUndEingefroren()
+    {
+        Plattform.FirmaMitDaten();
+        var pfad = Path.Combine(Path.GetTempPath(), "briefkopf.png");
+        File.WriteAllBytes(pfad, [1, 2, 3]);
+        var design = DesignRepository.Laden();
+        design.Modus = "Kopf";
+        design.BildDatei = DesignRepository.BildImportieren(pfad);
+        Assert.Equal(design.BildDatei, DesignRepository.BildImportieren(pfad));   // dasselbe Bild nur einmal
+        DesignRepository.Speichern(design);
+        DesignRepository.DruckMitBriefkopf = true;
+        var rechnung = Plattform.Entwurf(Heute);
+        RechnungenRepository.Finalisieren(rechnung, FirmaRepository.Laden());
+
+        File.WriteAllBytes(pfad, [4, 5]);
+        DesignRepository.Zuruecksetzen();
+        Assert.Equal("briefkopf-2.png", DesignRepository.BildImportieren(pfad));
+        var geladen = DesignRepository.Laden();
+        Assert.Equal(("Kopf", "briefkopf.png", true, true), (geladen.Modus, geladen.BildDatei, geladen.Vorhanden, DesignRepository.DruckMitBriefkopf));
+        Assert.Equal([1, 2, 3], DesignRepository.BildDaten("briefkopf.png"));
+        DesignRepository.Speichern(new Rechnungsdesign());
+        Assert.Equal("Kopf", RechnungenRepository.DesignDerRechnung(RechnungenRepository.Laden(rechnung.Id)!).Modus);
+    }
 }
