@@ -83,7 +83,7 @@ public static class ServerVerbindung
         using var antwort = Schicken(HttpMethod.Get, pfad, null);
         try
         {
-            return antwort.Content.ReadFromJsonAsync<T>(Json).GetAwaiter().GetResult()
+            return JsonSerializer.Deserialize<T>(antwort.Content.ReadAsStream(), Json)
                    ?? throw new ServerFehler("Der Server hat keine Daten geliefert.");
         }
         catch (JsonException)
@@ -95,16 +95,20 @@ public static class ServerVerbindung
     public static byte[] HolenBytes(string pfad)
     {
         using var antwort = Schicken(HttpMethod.Get, pfad, null);
-        return antwort.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+        using var daten = new MemoryStream();
+        antwort.Content.ReadAsStream().CopyTo(daten);
+        return daten.ToArray();
     }
 
     /// <summary>Schickt einen Aufruf und gibt den Text der Antwort zurück.</summary>
     public static string Senden(HttpMethod methode, string pfad, object? body)
     {
         using var antwort = Schicken(methode, pfad, body);
-        return antwort.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+        return new StreamReader(antwort.Content.ReadAsStream()).ReadToEnd();
     }
 
+    // Synchron gelesen: die Aufrufe kommen vom UI-Thread, ein Warten auf async-Fortsetzungen
+    // dort würde hängen bleiben.
     private static HttpResponseMessage Schicken(HttpMethod methode, string pfad, object? body)
     {
         var anfrage = new HttpRequestMessage(methode, Adresse.TrimEnd('/') + pfad);
@@ -127,7 +131,7 @@ public static class ServerVerbindung
         using (antwort)
         {
             string? fehler = null;
-            try { fehler = antwort.Content.ReadFromJsonAsync<FehlerAntwort>(Json).GetAwaiter().GetResult()?.Fehler; }
+            try { fehler = JsonSerializer.Deserialize<FehlerAntwort>(antwort.Content.ReadAsStream(), Json)?.Fehler; }
             catch (Exception e) when (e is JsonException or NotSupportedException or HttpRequestException) { }
             throw new ServerFehler(fehler ?? $"Der Server hat die Anfrage abgelehnt ({(int)antwort.StatusCode}).");
         }
