@@ -18,7 +18,7 @@ public static class RechnungenRepository
     /// <summary>Wirft, wenn die Rechnung (so wie sie auf der Plattform steht) kein Entwurf ist.</summary>
     private static void NurEntwurf(Rechnung rechnung, string was)
     {
-        var status = rechnung.Id == 0 ? rechnung.Status : Laden(rechnung.Id)?.Status ?? rechnung.Status;
+        var status = rechnung.Id == 0 ? rechnung.Status : Datenbank.Eine<Rechnung>(Tabelle, rechnung.Id).Status;
         if (status != "Entwurf" || rechnung.Status != "Entwurf")
             throw new InvalidOperationException(
                 $"Nur Entwürfe können {was} werden. Finalisierte Rechnungen werden storniert.");
@@ -32,14 +32,13 @@ public static class RechnungenRepository
 
     public static void Loeschen(int id)
     {
-        var rechnung = Laden(id) ?? throw new InvalidOperationException("Diese Rechnung gibt es nicht mehr.");
-        NurEntwurf(rechnung, "gelöscht");
+        NurEntwurf(Datenbank.Eine<Rechnung>(Tabelle, id), "gelöscht");
         Datenbank.Loeschen(Tabelle, id);
     }
 
     public static void BezahltSetzen(int id, DateTime? bezahltAm)
     {
-        var rechnung = Laden(id) ?? throw new InvalidOperationException("Diese Rechnung gibt es nicht mehr.");
+        var rechnung = Datenbank.Eine<Rechnung>(Tabelle, id);
         if (rechnung.Status == "Entwurf")
             throw new InvalidOperationException("Entwürfe müssen zuerst finalisiert werden.");
         rechnung.BezahltAm = bezahltAm?.Date;
@@ -94,12 +93,13 @@ public static class RechnungenRepository
     {
         if (string.IsNullOrWhiteSpace(grund))
             throw new InvalidOperationException("Bitte einen Grund für das Storno angeben.");
-        var original = Laden(id) ?? throw new InvalidOperationException("Diese Rechnung gibt es nicht mehr.");
+        var original = Datenbank.Eine<Rechnung>(Tabelle, id);
         if (original.Status != "Final")
             throw new InvalidOperationException(original.Status == "Entwurf"
                 ? "Entwürfe werden gelöscht, nicht storniert."
                 : "Diese Rechnung ist bereits storniert.");
 
+        // Eine eigene Kopie des Originals, aus der die Stornorechnung wird.
         var storno = Datenbank.Eine<Rechnung>(Tabelle, id);
         foreach (var p in storno.Positionen) p.Menge = -p.Menge;
         storno.Id = 0;

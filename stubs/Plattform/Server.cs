@@ -280,12 +280,13 @@ public static class Server
         app.MapGet("/api/sicherung/export", (HttpContext http) =>
         {
             var tabellen = Daten(http, true);   // nur der Chef
+            var chef = Wer(http);
             return Results.Json(new
             {
-                firma = FirmaVon(Wer(http))!.Name,
+                firma = FirmaVon(chef)!.Name,
                 erstelltAm = DateTime.UtcNow,
                 tabellen = tabellen.ToDictionary(t => t.Key, t => t.Value.Values),
-                eingang = zustand.Eingang.Where(e => e.FirmaId == Wer(http).FirmaId).Select(e => new
+                eingang = zustand.Eingang.Where(e => e.FirmaId == chef.FirmaId).Select(e => new
                 {
                     e.Id, e.Dateiname, e.EingegangenAm, e.ImportiertVon, e.BezahltAm, original = e.Daten
                 })
