@@ -26,7 +26,7 @@ public static class MessageBox
 
     public static MessageBoxResult Show(string text, string titel, MessageBoxButton knoepfe,
         MessageBoxImage bild, MessageBoxResult standard) =>
-        Zeigen(null, text, titel, knoepfe, bild);
+        Zeigen(null, text, titel, knoepfe, bild, standard);
 
     public static MessageBoxResult Show(Window besitzer, string text) =>
         Zeigen(besitzer, text, "Prinono", MessageBoxButton.OK, MessageBoxImage.None);
@@ -43,7 +43,7 @@ public static class MessageBox
         Zeigen(besitzer, text, titel, knoepfe, bild);
 
     private static MessageBoxResult Zeigen(Window? besitzer, string text, string titel,
-        MessageBoxButton knoepfe, MessageBoxImage bild)
+        MessageBoxButton knoepfe, MessageBoxImage bild, MessageBoxResult standard = MessageBoxResult.None)
     {
         besitzer ??= (Application.Current?.Windows.OfType<Window>()
             .FirstOrDefault(w => w.IsActive)) ?? Application.Current?.MainWindow;
@@ -67,7 +67,8 @@ public static class MessageBox
         void knopf(string beschriftung, MessageBoxResult wert, bool haupt, bool abbrechen)
         {
             var b = new Button { Content = beschriftung, MinWidth = 92,
-                Margin = new Thickness(8, 0, 0, 0), IsDefault = haupt, IsCancel = abbrechen };
+                Margin = new Thickness(8, 0, 0, 0), IsCancel = abbrechen,
+                IsDefault = standard == MessageBoxResult.None ? haupt : wert == standard };
             b.Click += (_, _) => { ergebnis = wert; fenster.DialogResult = true; };
             knopfReihe.Children.Add(b);
         }

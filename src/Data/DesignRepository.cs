@@ -13,14 +13,15 @@ public static class DesignRepository
     private static Rechnungsdesign? geladen;
     private static readonly Dictionary<string, byte[]> Bilder = new();
 
+    /// <summary>Eine Kopie des gespeicherten Designs: Änderungen gelten erst mit Speichern.</summary>
     public static Rechnungsdesign Laden() =>
-        geladen ??= Datenbank.Alle<Rechnungsdesign>("design").FirstOrDefault() ?? new Rechnungsdesign();
+        (geladen ??= Datenbank.Alle<Rechnungsdesign>("design").FirstOrDefault() ?? new Rechnungsdesign()).Kopie();
 
     public static void Speichern(Rechnungsdesign design)
     {
         design.Id = 1;
         Datenbank.Ersetzen("design", 1, design);
-        geladen = design;
+        geladen = design.Kopie();
     }
 
     /// <summary>Ob der Druck mit dem Briefkopf-Bild geschieht; wird mit dem Design gespeichert.</summary>

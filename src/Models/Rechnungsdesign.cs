@@ -16,4 +16,6 @@ public class Rechnungsdesign
     public bool DruckMitBriefkopf { get; set; }
 
     public bool Vorhanden => !string.IsNullOrWhiteSpace(BildDatei);
+
+    public Rechnungsdesign Kopie() => (Rechnungsdesign)MemberwiseClone();
 }

@@ -208,4 +208,22 @@ public class RechnungenTests
         DesignRepository.Speichern(new Rechnungsdesign());
         Assert.Equal("Kopf", RechnungenRepository.DesignDerRechnung(RechnungenRepository.Laden(rechnung.Id)!).Modus);
     }
+
+    [Fact]
+    public void UngespeichertesDesignErreichtKeineRechnung()
+    {
+        Plattform.FirmaMitDaten();
+        var design = DesignRepository.Laden();
+        design.Modus = "Kopf";
+        var erste = Plattform.Entwurf(Heute);
+        RechnungenRepository.Finalisieren(erste, FirmaRepository.Laden());
+        DesignRepository.Speichern(design);
+        design.RandOben = 99;   // nach dem Speichern geändert, nicht gespeichert
+        var zweite = Plattform.Entwurf(Heute);
+        RechnungenRepository.Finalisieren(zweite, FirmaRepository.Laden());
+
+        Assert.Equal("Seite", RechnungenRepository.Laden(erste.Id)!.DesignStand!.Modus);
+        var stand = RechnungenRepository.Laden(zweite.Id)!.DesignStand!;
+        Assert.Equal(("Kopf", 20d), (stand.Modus, stand.RandOben));
+    }
 }
