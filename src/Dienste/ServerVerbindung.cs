@@ -111,18 +111,19 @@ public static class ServerVerbindung
     // dort würde hängen bleiben.
     private static HttpResponseMessage Schicken(HttpMethod methode, string pfad, object? body)
     {
-        var anfrage = new HttpRequestMessage(methode, Adresse.TrimEnd('/') + pfad);
-        if (token != null)
-            anfrage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        if (body != null)
-            anfrage.Content = JsonContent.Create(body, body.GetType(), options: Json);
         HttpResponseMessage antwort;
         try
         {
+            // Eine falsch geschriebene Adresse ist eine Verbindung, die nicht zustande kommt.
+            var anfrage = new HttpRequestMessage(methode, Adresse.TrimEnd('/') + pfad);
+            if (token != null)
+                anfrage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            if (body != null)
+                anfrage.Content = JsonContent.Create(body, body.GetType(), options: Json);
             antwort = Client.Send(anfrage);
         }
         catch (Exception e) when (e is HttpRequestException or TaskCanceledException or InvalidOperationException
-                                      or UriFormatException)
+                                      or UriFormatException or NotSupportedException)
         {
             throw new ServerFehler($"Der Server unter {Adresse} ist nicht erreichbar.");
         }

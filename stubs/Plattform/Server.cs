@@ -2,6 +2,7 @@
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.Extensions.FileProviders;
 
 namespace Plattform;
 
@@ -9,7 +10,7 @@ public record Registrierung(string? Firma, string? Benutzer, string? Email, stri
 public record Anmeldung(string? Benutzer, string? Passwort);
 public record MandantAenderung(string? Plan, bool? Aktiv);
 public record EingangImport(string? Dateiname, string? Daten);
-public record Bezahlt(DateTime? BezahltAm);
+public record Bezahlt(DateTimeOffset? BezahltAm);
 
 public static class Server
 {
@@ -33,6 +34,14 @@ public static class Server
             admin = new Konto { Benutzer = adminName, Rolle = "Admin" };
             admin.PasswortSetzen(adminPasswort);
         }
+
+        // Die Releases für UpdateDienst (Velopack), wie `vpk pack` sie schreibt: nur lesend; ohne Ordner nichts.
+        var updates = Path.GetFullPath(einstellungen["Updates"] ?? "updates");
+        if (Directory.Exists(updates))
+            app.UseStaticFiles(new StaticFileOptions
+            {
+                FileProvider = new PhysicalFileProvider(updates), RequestPath = "/updates", ServeUnknownFileTypes = true
+            });
 
         // Jeder Aufruf läuft unter der Sperre: der Zustand ist eine Datei, keine Datenbank.
         app.Use(async (kontext, weiter) =>

@@ -50,6 +50,9 @@ public class AnmeldungTests
 
         // Ohne Anmeldung lehnt die Plattform jeden Datenaufruf als ServerFehler ab.
         Assert.Throws<ServerFehler>(() => ServerVerbindung.Holen<List<FirmaZeile>>("/api/admin/mandanten"));
+
+        ServerVerbindung.Adresse = "localhost:5080";   // ohne http://
+        Assert.Equal((false, "Der Server unter localhost:5080 ist nicht erreichbar."), Anmelden(chef, "geheim-passwort"));
     }
 
     [Fact]

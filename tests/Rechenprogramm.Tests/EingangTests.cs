@@ -115,7 +115,9 @@ public class EingangTests
         Assert.Contains("keine XRechnung", fremd.Message);
         Assert.Throws<ServerFehler>(() => EingangRepository.Importieren("x.txt", "Hallo"u8.ToArray()));
 
-        EingangRepository.BezahltSetzen(zeile.Id, new DateTime(2026, 12, 5));
+        // Mitternacht eines Clients in Deutschland bleibt derselbe Tag, in welcher Zeitzone die Plattform auch läuft.
+        ServerVerbindung.Senden(HttpMethod.Put, $"/api/eingang/{zeile.Id}/bezahlt",
+            new { bezahltAm = new DateTimeOffset(2026, 12, 5, 0, 0, 0, TimeSpan.FromHours(1)) });
         Assert.Equal(("bezahlt", new DateTime(2026, 12, 5)), (EingangRepository.Alle()[0].StatusText, EingangRepository.Alle()[0].BezahltAm));
         EingangRepository.BezahltSetzen(zeile.Id, null);
         Assert.Null(EingangRepository.Alle()[0].BezahltAm);
