@@ -115,7 +115,16 @@ public static class RechnungenRepository
         storno.Id = Datenbank.Hinzufuegen(Tabelle, storno);
 
         original.Status = "Storniert";
-        Datenbank.Ersetzen(Tabelle, id, original);
+        try
+        {
+            Datenbank.Ersetzen(Tabelle, id, original);
+        }
+        catch
+        {
+            // Bleibt das Original final, gilt auch die Stornorechnung nicht.
+            Datenbank.Loeschen(Tabelle, storno.Id);
+            throw;
+        }
         return storno;
     }
 

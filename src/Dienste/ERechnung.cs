@@ -55,6 +55,8 @@ public static class ERechnung
         if (Leer(rechnung.EmpfaengerStrasse) || Leer(rechnung.EmpfaengerPlz) || Leer(rechnung.EmpfaengerOrt))
             fehler.Add("Käufer: Die Anschrift ist unvollständig (Straße, PLZ, Ort).");
         if (Leer(kundenmail)) fehler.Add("Käufer: Die E-Mail-Adresse fehlt (Einstellungen > Kunden).");
+        if (Landescode(rechnung.EmpfaengerLand) == "")
+            fehler.Add($"Käufer: Zum Land „{rechnung.EmpfaengerLand.Trim()}“ fehlt der Ländercode; bitte den zweistelligen Code eintragen (z. B. FR).");
 
         if (Leer(firma.Inhaber))
             hinweise.Add("Als Ansprechpartner des Verkäufers steht der Firmenname.");
@@ -192,7 +194,7 @@ public static class ERechnung
         "Österreich" => "AT",
         "Schweiz" => "CH",
         { Length: 2 } code => code.ToUpperInvariant(),
-        _ => "DE"
+        _ => ""
     };
 
     private static XElement Betrag(string name, decimal betrag) =>

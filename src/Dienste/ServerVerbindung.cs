@@ -64,6 +64,10 @@ public static class ServerVerbindung
         {
             return (false, e.Message);
         }
+        catch (Exception e) when (e is JsonException or NotSupportedException)
+        {
+            return (false, "Die Antwort des Servers ist unlesbar.");
+        }
     }
 
     /// <summary>Meldet ab; ein Fehler dabei hält niemanden auf.</summary>

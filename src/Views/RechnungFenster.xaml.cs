@@ -598,7 +598,10 @@ public partial class RechnungFenster : Window
         if (dialog.ShowDialog() == true)
         {
             int i = rechnung.Positionen.IndexOf(pos);
-            rechnung.Positionen[i] = dialog.Position;
+            var neu = dialog.Position;
+            rechnung.Positionen[i] = neu;
+            // Rückgängig setzt das alte Objekt wieder ein; frühere Schritte beziehen sich auf dieses.
+            rueckgaengig.Push(() => rechnung.Positionen[rechnung.Positionen.IndexOf(neu)] = pos);
             geaendert = true;
             Aktualisieren();
             PositionAuswaehlen(dialog.Position);
@@ -715,7 +718,9 @@ public partial class RechnungFenster : Window
         }) { Owner = this };
         if (dialog.ShowDialog() == true)
         {
-            rechnung.Zuschlaege[index] = dialog.Zuschlag;
+            var neu = dialog.Zuschlag;
+            rechnung.Zuschlaege[index] = neu;
+            rueckgaengig.Push(() => rechnung.Zuschlaege[rechnung.Zuschlaege.IndexOf(neu)] = alt);
             geaendert = true;
             Aktualisieren();
         }

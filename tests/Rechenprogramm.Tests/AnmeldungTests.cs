@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Builder;
 using Rechenprogramm.Dienste;
 using Rechenprogramm.Views;
 
@@ -53,6 +54,13 @@ public class AnmeldungTests
 
         ServerVerbindung.Adresse = "localhost:5080";   // ohne http://
         Assert.Equal((false, "Der Server unter localhost:5080 ist nicht erreichbar."), Anmelden(chef, "geheim-passwort"));
+
+        // Ein Server, der die Anmeldung mit 200, aber ohne JSON beantwortet (etwa eine Anmeldeseite im WLAN).
+        using var fremd = WebApplication.Create(["--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning"]);
+        fremd.MapPost("/api/anmelden", () => "<html>Willkommen</html>");
+        fremd.StartAsync().GetAwaiter().GetResult();
+        ServerVerbindung.Adresse = fremd.Urls.First();
+        Assert.Equal((false, "Die Antwort des Servers ist unlesbar."), Anmelden(chef, "geheim-passwort"));
     }
 
     [Fact]

@@ -78,7 +78,9 @@ public class ERechnungTests
         Assert.Contains(fehler, f => f.Contains("IBAN"));
         Assert.Contains(fehler, f => f.StartsWith("Käufer: Die E-Mail"));
         Assert.Equal(2, hinweise.Count);
-        Assert.Contains(ERechnung.Pruefen(new Rechnung(), new Firma(), "", null).fehler, f => f.Contains("nicht finalisiert"));
+        var (entwurf, _) = ERechnung.Pruefen(new Rechnung { EmpfaengerLand = "Frankreich" }, new Firma(), "", null);
+        Assert.Contains(entwurf, f => f.Contains("nicht finalisiert"));
+        Assert.Contains(entwurf, f => f.Contains("„Frankreich“"));
     }
 
     [Fact]
