@@ -53,14 +53,14 @@ public static class MessageBox
             besitzer = null;
         MessageBoxResult ergebnis = MessageBoxResult.None;
 
-        var (rand, brand) = bild switch
+        var (farbe, symbol) = bild switch
         {
             MessageBoxImage.Error => ("Fehler", "!"),
             MessageBoxImage.Warning => ("Warnung", "!"),
             MessageBoxImage.Question => ("Akzent", "?"),
             _ => ("Akzent", "i"),
         };
-        Brush? zeichen = (Brush?)Application.Current.FindResource(rand);
+        Brush? zeichen = (Brush?)Application.Current.FindResource(farbe);
 
         Window fenster;
         StackPanel knopfReihe;
@@ -94,7 +94,7 @@ public static class MessageBox
             var befund = new Border { Width = 38, Height = 38, CornerRadius = new CornerRadius(19),
                 Background = zeichen, Margin = new Thickness(0, 0, 16, 0),
                 VerticalAlignment = VerticalAlignment.Top };
-            befund.Child = new TextBlock { Text = brand, Foreground = Brushes.White,
+            befund.Child = new TextBlock { Text = symbol, Foreground = Brushes.White,
                 FontSize = 20, FontWeight = FontWeights.Bold,
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center };
