@@ -12,29 +12,30 @@ namespace Rechenprogramm.Views
         public RechnungsPosition Position { get; }
 
         private readonly bool bereit = false;
-				public PositionDialog(RechnungsPosition position)
-				{
-						InitializeComponent();
-						Position = position;
 
-						TypBox.ItemsSource = new[] { "Ware", "Arbeitszeit", "Gerät", "Freitext" };
-						EinheitBox.ItemsSource = new[] { "Stk", "h", "Tag", "Woche", "m", "m²", "m³", "kg", "l", "pauschal" };
-						SteuerBox.ItemsSource = new decimal[] { 19, 7, 0 };
+        public PositionDialog(RechnungsPosition position)
+        {
+            InitializeComponent();
+            Position = position;
 
-						Hilfen.PfeilNavigation.Aktivieren(this, () => Speichern_Click(this, new RoutedEventArgs()));
+            TypBox.ItemsSource = new[] { "Ware", "Arbeitszeit", "Gerät", "Freitext" };
+            EinheitBox.ItemsSource = new[] { "Stk", "h", "Tag", "Woche", "m", "m²", "m³", "kg", "l", "pauschal" };
+            SteuerBox.ItemsSource = new decimal[] { 19, 7, 0 };
 
-						TypBox.SelectionChanged += Typ_Changed;
-						DataContext = position;
-						AnsichtAnpassen(position.Typ);
-						bereit = true;
+            Hilfen.PfeilNavigation.Aktivieren(this, () => Speichern_Click(this, new RoutedEventArgs()));
 
-						Loaded += (s, e) =>
-						{
-								if (!string.IsNullOrWhiteSpace(Position.Bezeichnung)) return;
-								if (Position.Typ == "Freitext") BezeichnungBox.Focus();
-								else if (StammBox.IsEnabled) StammBox.Focus();
-						};
-				}
+            TypBox.SelectionChanged += Typ_Changed;
+            DataContext = position;
+            AnsichtAnpassen(position.Typ);
+            bereit = true;
+
+            Loaded += (s, e) =>
+            {
+                if (!string.IsNullOrWhiteSpace(Position.Bezeichnung)) return;
+                if (Position.Typ == "Freitext") BezeichnungBox.Focus();
+                else if (StammBox.IsEnabled) StammBox.Focus();
+            };
+        }
 
         private string AktuellerTyp => TypBox.SelectedItem as string ?? Position.Typ;
 
