@@ -24,8 +24,6 @@ public partial class MainWindow : Window
         // Der erste sichtbare Reiter wird ausgewählt.
         Reiter.SelectedItem = Reiter.Items.OfType<TabItem>()
             .First(t => t.Visibility == Visibility.Visible);
-        Reiter.SelectedItem = Reiter.Items.OfType<TabItem>()
-            .First(t => t.Visibility == Visibility.Visible);
         SeiteAnlegen();
 
         // Tastenfolgen sitzen nicht auf dem Reiterkopf, sondern am ganzen Fenster: gefangen
@@ -96,7 +94,7 @@ public partial class MainWindow : Window
         {
             if (element is TabItem item && VisualTreeHelper.GetParent(item) is RechtsTabPanel)
                 return item;
-            element = element is System.Windows.Media.Visual
+            element = element is Visual
                 ? VisualTreeHelper.GetParent(element)
                 : LogicalTreeHelper.GetParent(element);
         }
@@ -166,7 +164,7 @@ public partial class MainWindow : Window
         }
 
         var innenReiter = Vorfahr<TabControl>(fokus);
-        var tabelle = Vorfahr<System.Windows.Controls.DataGrid>(fokus);
+        var tabelle = Vorfahr<DataGrid>(fokus);
         if (tabelle is not null && tabelle.SelectedIndex > 0)
             return;
 

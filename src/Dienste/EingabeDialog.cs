@@ -24,7 +24,7 @@ public static class EingabeDialog
             kontrollen.Add(eingabe);
         }
         Knoepfe(fenster, spalte);
-        (kontrollen.FirstOrDefault())?.Focus();
+        kontrollen.FirstOrDefault()?.Focus();
         if (fenster.ShowDialog() != true) return null;
         return kontrollen.Select(b => b is PasswordBox p ? p.Password : ((TextBox)b).Text).ToArray();
     }

@@ -12,7 +12,7 @@ public class ReiterPanel : Panel
 {
     public static readonly DependencyProperty RechtsProperty =
         DependencyProperty.RegisterAttached(
-            nameof(GetRechts).Replace("Get", ""), typeof(bool), typeof(ReiterPanel),
+            "Rechts", typeof(bool), typeof(ReiterPanel),
             new FrameworkPropertyMetadata(false,
                 FrameworkPropertyMetadataOptions.AffectsParentMeasure
                 | FrameworkPropertyMetadataOptions.AffectsParentArrange));

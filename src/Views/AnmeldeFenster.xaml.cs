@@ -31,7 +31,7 @@ public partial class AnmeldeFenster : Window
         HauptKnopf.Content = registrieren ? "Konto anlegen" : "Anmelden";
         UmschaltKnopf.Content = registrieren ? "Zurück zur Anmeldung" : "Noch kein Konto? Registrieren";
         StatusText.Text = "";
-        (registrieren ? (UIElement)FirmaBox : BenutzerBox).Focus();
+        (registrieren ? FirmaBox : BenutzerBox).Focus();
     }
 
     private async void Haupt_Click(object sender, RoutedEventArgs e)

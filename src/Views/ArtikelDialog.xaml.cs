@@ -14,7 +14,7 @@ public partial class ArtikelDialog : Window
         InitializeComponent();
         EinheitBox.ItemsSource = Artikel.Einheiten;
         SteuersatzBox.ItemsSource = Artikel.Steuersaetze;
-        Rechenprogramm.Hilfen.PfeilNavigation.Aktivieren(this, () => Speichern_Click(this, new RoutedEventArgs()));
+        Hilfen.PfeilNavigation.Aktivieren(this, () => Speichern_Click(this, new RoutedEventArgs()));
         Artikel = artikel;
         Title = artikel.Typ + (artikel.Id == 0 ? " anlegen" : " bearbeiten");
         DataContext = artikel;

@@ -15,7 +15,7 @@ namespace Rechenprogramm.Views
     /// Aussehen der Rechnung: Briefkopf-Bild, Verwendung des Bildes, Ränder sowie Absender- und
     /// Fußzeile, mit einer Vorschau an einer Beispielrechnung.
     /// </summary>
-    public partial class DesignView : System.Windows.Controls.UserControl
+    public partial class DesignView : UserControl
     {
         private Rechnungsdesign design = new Rechnungsdesign();
         private bool geladen;

@@ -403,7 +403,7 @@ public class EingangView : UserControl
         }
 
         return d.Positionen.Count == 0
-            ? (FrameworkElement)Text("Die Datei enthält keine Positionen.", farbe: "TextLeise")
+            ? Text("Die Datei enthält keine Positionen.", farbe: "TextLeise")
             : tabelle;
     }
 
@@ -418,9 +418,9 @@ public class EingangView : UserControl
         if (dialog.ShowDialog() != true) return;
         try
         {
-            byte[] byt = EingangRepository.Original(z.Id);
-            if (byt == null || byt.Length == 0) throw new ServerFehler("Der Server hat keine Datei geliefert.");
-            File.WriteAllBytes(dialog.FileName, byt);
+            byte[] daten = EingangRepository.Original(z.Id);
+            if (daten == null || daten.Length == 0) throw new ServerFehler("Der Server hat keine Datei geliefert.");
+            File.WriteAllBytes(dialog.FileName, daten);
             MessageBox.Show("Das Original wurde gespeichert:\n" + dialog.FileName, "Eingang");
         }
         catch (Exception e) when (e is ServerFehler or IOException or UnauthorizedAccessException)

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using Rechenprogramm.Data;
 using Rechenprogramm.Dienste;
@@ -11,8 +12,8 @@ public partial class EinstellungenView : UserControl
     {
         InitializeComponent();
         foreach (var rb in Menue.Children.OfType<RadioButton>())
-            rb.Visibility = Sichtbar((string)rb.Tag) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-        if (ServerVerbindung.IstAdmin) StammdatenTitel.Visibility = System.Windows.Visibility.Collapsed;
+            rb.Visibility = Sichtbar((string)rb.Tag) ? Visibility.Visible : Visibility.Collapsed;
+        if (ServerVerbindung.IstAdmin) StammdatenTitel.Visibility = Visibility.Collapsed;
         Zeigen("Konto");
     }
 
@@ -27,14 +28,14 @@ public partial class EinstellungenView : UserControl
         _ => seite is not ("Sicherungen" or "Mitarbeiter")
     };
 
-    private void Wechseln(object sender, System.Windows.RoutedEventArgs e)
+    private void Wechseln(object sender, RoutedEventArgs e)
     {
         if (sender is RadioButton rb && rb.Tag is string seite) Zeigen(seite);
     }
 
     private void Zeigen(string seite)
     {
-        Inhalt.ContentTemplate = (System.Windows.DataTemplate)Resources[seite];
+        Inhalt.ContentTemplate = (DataTemplate)Resources[seite];
         Inhalt.Content = seite;
     }
 }

@@ -24,14 +24,14 @@ namespace Rechenprogramm.Views
             InitializeComponent();
             this.rechnung = rechnung;
             Title = (rechnung.Status == "Storno" ? "Stornorechnung" : "Rechnung") + " " + rechnung.Rechnungsnummer;
-            string skitze = rechnung.FinalisiertAm is DateTime a
+            string finalisiertText = rechnung.FinalisiertAm is DateTime a
                 ? $" am {a:dd.MM.yyyy HH:mm}" : "";
             string bezahltText = rechnung.BezahltAm is DateTime b ? $" Bezahlt am {b:dd.MM.yyyy}." : "";
             InfoText.Text = rechnung.Status == "Storno"
-                ? "Stornorechnung, erstellt" + skitze + ". Gesperrt."
+                ? "Stornorechnung, erstellt" + finalisiertText + ". Gesperrt."
                 : rechnung.Status == "Storniert"
-                    ? "Finalisiert" + skitze + ". Wurde storniert, siehe Reiter Storno. Gesperrt."
-                    : "Finalisiert" + skitze + ". Gesperrt, nur noch Storno möglich." + bezahltText;
+                    ? "Finalisiert" + finalisiertText + ". Wurde storniert, siehe Reiter Storno. Gesperrt."
+                    : "Finalisiert" + finalisiertText + ". Gesperrt, nur noch Storno möglich." + bezahltText;
             Vorschau.Firma = RechnungenRepository.FirmaDerRechnung(rechnung);
             Vorschau.Design = RechnungenRepository.DesignDerRechnung(rechnung);
             BriefkopfDruckBox.Visibility = Vorschau.Design.Vorhanden
@@ -53,7 +53,7 @@ namespace Rechenprogramm.Views
             {
                 var queues = new System.Printing.LocalPrintServer().GetPrintQueues().ToList();
                 queue = queues.FirstOrDefault(q => q.Name == "Microsoft Print to PDF")
-                        ?? queues.FirstOrDefault(q => q.Name.Contains("PDF", System.StringComparison.OrdinalIgnoreCase));
+                        ?? queues.FirstOrDefault(q => q.Name.Contains("PDF", StringComparison.OrdinalIgnoreCase));
             }
             catch { }
             if (queue == null)
@@ -91,7 +91,7 @@ namespace Rechenprogramm.Views
                 foreach (char c in Path.GetInvalidFileNameChars()) name = name.Replace(c, '_');
                 dialog.PrintDocument(((IDocumentPaginatorSource)dokument).DocumentPaginator, name);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 MessageBox.Show($"Die Ausgabe ist fehlgeschlagen.\n\n{ex.Message}", "Hinweis",
                     MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -135,7 +135,7 @@ namespace Rechenprogramm.Views
                     meldung += "\n\nHinweis:\n• " + string.Join("\n• ", hinweise);
                 MessageBox.Show(meldung, "E-Rechnung", MessageBoxButton.OK, MessageBoxImage.Information);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 MessageBox.Show("Die E-Rechnung konnte nicht erzeugt werden.\n\n" + ex.Message,
                     "E-Rechnung", MessageBoxButton.OK, MessageBoxImage.Warning);

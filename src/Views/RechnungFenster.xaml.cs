@@ -494,8 +494,8 @@ public partial class RechnungFenster : Window
             .OrderBy(p => p.Leistungstag.Date).ThenBy(p => TypRang(p.Typ))
             .ThenBy(p => p.Bezeichnung, StringComparer.CurrentCultureIgnoreCase).ToList();
         // Steuersatz-Hinweis nur bei gemischten Sätzen und nicht am Satz mit dem größten Nettoanteil.
-        var standardSatz = rechnung.Positionen.Select(p => p.Steuersatz).Distinct().ToList();
-        decimal standard = standardSatz.Count > 1
+        var saetze = rechnung.Positionen.Select(p => p.Steuersatz).Distinct().ToList();
+        decimal standard = saetze.Count > 1
             ? rechnung.Positionen.GroupBy(p => p.Steuersatz).OrderByDescending(g => g.Sum(p => p.GesamtNetto)).First().Key
             : 0m;
 
@@ -506,7 +506,7 @@ public partial class RechnungFenster : Window
         {
             var tag = position.Leistungstag.Date;
             if (!zuTag.TryGetValue(tag, out var info)) zuTag[tag] = info = new TagInfo(tag);
-            var steuerHinweis = standardSatz.Count > 1 && position.Steuersatz != standard
+            var steuerHinweis = saetze.Count > 1 && position.Steuersatz != standard
                 ? $"{position.Steuersatz:0.##} % USt" : "";
             zeilen.Add(new ListenZeile(position, info, steuerHinweis));
         }
@@ -694,7 +694,7 @@ public partial class RechnungFenster : Window
 
     private void ZuschlagNeu_Click(object sender, RoutedEventArgs e)
     {
-        var dialog = new ZuschlagDialog(new() { }) { Owner = this };
+        var dialog = new ZuschlagDialog(new()) { Owner = this };
 
         if (dialog.ShowDialog() == true)
         {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using Rechenprogramm.Dienste;
@@ -14,7 +15,7 @@ namespace Rechenprogramm.Views;
 /// <summary>Sicherungen erstellen und prüfen, Rechnungsarchiv erstellen.</summary>
 public class SicherungenView : UserControl
 {
-    private static Brush Farbe(string name) => (Brush)System.Windows.Application.Current.FindResource(name);
+    private static Brush Farbe(string name) => (Brush)Application.Current.FindResource(name);
 
     private readonly PasswordBox pw1 = new PasswordBox();
     private readonly PasswordBox pw2 = new PasswordBox();
@@ -43,14 +44,14 @@ public class SicherungenView : UserControl
 
         var erstellKarte = Karte();
         var stapel1 = new StackPanel();
-        stapel1.Children.Add(Beschriftung($"Passwort für die Sicherung (mindestens {12} Zeichen)"));
+        stapel1.Children.Add(Beschriftung("Passwort für die Sicherung (mindestens 12 Zeichen)"));
         stapel1.Children.Add(pw1);
         stapel1.Children.Add(Beschriftung("Passwort wiederholen"));
         stapel1.Children.Add(pw2);
         var erstellenKnopf = new Button
         {
             Content = "Sicherung erstellen …",
-            Style = (Style)System.Windows.Application.Current.FindResource("PrimaerKnopf"),
+            Style = (Style)Application.Current.FindResource("PrimaerKnopf"),
             HorizontalAlignment = HorizontalAlignment.Left,
             Margin = new Thickness(0, 14, 0, 0)
         };
@@ -131,7 +132,7 @@ public class SicherungenView : UserControl
         string p1 = pw1.Password, p2 = pw2.Password;
         if (p1.Length < 12)
         {
-            MessageBox.Show($"Das Passwort ist zu kurz. Bitte mindestens {12} Zeichen verwenden.", "Sicherung");
+            MessageBox.Show("Das Passwort ist zu kurz. Bitte mindestens 12 Zeichen verwenden.", "Sicherung");
             return;
         }
         if (p1 != p2)
@@ -263,27 +264,27 @@ public class SicherungenView : UserControl
     private void LetzteAnzeigen()
     {
         letzte.Inlines.Clear();
-        letzte.Inlines.Add(new System.Windows.Documents.Run("Letzte Sicherung von diesem PC aus") { Foreground = Farbe("TextLeise") });
-        letzte.Inlines.Add(new System.Windows.Documents.LineBreak());
+        letzte.Inlines.Add(new Run("Letzte Sicherung von diesem PC aus") { Foreground = Farbe("TextLeise") });
+        letzte.Inlines.Add(new LineBreak());
         if (Gemerkt().TryGetValue(ServerVerbindung.Firma, out var wann))
         {
             int tage = (int)(DateTime.Now - wann).TotalDays;
-            letzte.Inlines.Add(new System.Windows.Documents.Run(wann.ToString("dd.MM.yyyy HH:mm")) { FontSize = 18, FontWeight = FontWeights.SemiBold, Foreground = Farbe("Text") });
+            letzte.Inlines.Add(new Run(wann.ToString("dd.MM.yyyy HH:mm")) { FontSize = 18, FontWeight = FontWeights.SemiBold, Foreground = Farbe("Text") });
             if (tage > 30)
             {
-                letzte.Inlines.Add(new System.Windows.Documents.LineBreak());
-                letzte.Inlines.Add(new System.Windows.Documents.Run($"Das ist {tage} Tage her. Bitte neu sichern.") { Foreground = Farbe("Warnung") });
+                letzte.Inlines.Add(new LineBreak());
+                letzte.Inlines.Add(new Run($"Das ist {tage} Tage her. Bitte neu sichern.") { Foreground = Farbe("Warnung") });
             }
         }
         else
         {
-            letzte.Inlines.Add(new System.Windows.Documents.Run("Noch keine Sicherung erstellt") { FontSize = 18, FontWeight = FontWeights.SemiBold, Foreground = Farbe("Warnung") });
+            letzte.Inlines.Add(new Run("Noch keine Sicherung erstellt") { FontSize = 18, FontWeight = FontWeights.SemiBold, Foreground = Farbe("Warnung") });
         }
     }
 
     private static Border Karte() => new()
     {
-        Style = (Style)System.Windows.Application.Current.FindResource("Karte"),
+        Style = (Style)Application.Current.FindResource("Karte"),
         Margin = new Thickness(0, 6, 0, 8)
     };
 

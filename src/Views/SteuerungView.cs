@@ -52,10 +52,10 @@ namespace Rechenprogramm.Views
             // Eine Karte, die sich auf die Breite der Seite ziehen darf (keine Box mit fester Breite mittendrin).
             var karte = new Border
             {
-                Background = (Brush)System.Windows.Application.Current.FindResource("Flaeche"),
-                BorderBrush = (Brush)System.Windows.Application.Current.FindResource("Rand"),
+                Background = (Brush)Application.Current.FindResource("Flaeche"),
+                BorderBrush = (Brush)Application.Current.FindResource("Rand"),
                 BorderThickness = new Thickness(1),
-                CornerRadius = new System.Windows.CornerRadius(10),
+                CornerRadius = new CornerRadius(10),
                 Padding = new Thickness(4)
             };
 
@@ -65,13 +65,13 @@ namespace Rechenprogramm.Views
 
             for (int i = 0; i < zeilen.Length; i++)
             {
-                gitter.RowDefinitions.Add(new RowDefinition { Height = System.Windows.GridLength.Auto });
+                gitter.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
                 // Tastenkürzel als eigenes, farbiges Schildchen, damit es sofort ins Auge fällt.
                 var taste = new Border
                 {
-                    Background = (Brush)System.Windows.Application.Current.FindResource("AkzentHell"),
-                    CornerRadius = new System.Windows.CornerRadius(6),
+                    Background = (Brush)Application.Current.FindResource("AkzentHell"),
+                    CornerRadius = new CornerRadius(6),
                     Padding = new Thickness(10, 3, 10, 3),
                     Margin = new Thickness(10, 8, 10, 8),
                     HorizontalAlignment = HorizontalAlignment.Left,
@@ -81,7 +81,7 @@ namespace Rechenprogramm.Views
                         Text = zeilen[i].Taste,
                         FontFamily = new FontFamily("Consolas"),
                         FontWeight = FontWeights.SemiBold,
-                        Foreground = (Brush)System.Windows.Application.Current.FindResource("Akzent")
+                        Foreground = (Brush)Application.Current.FindResource("Akzent")
                     }
                 };
                 Grid.SetRow(taste, i); Grid.SetColumn(taste, 0);
@@ -93,7 +93,7 @@ namespace Rechenprogramm.Views
                     TextWrapping = TextWrapping.Wrap,
                     VerticalAlignment = VerticalAlignment.Center,
                     Margin = new Thickness(4, 8, 12, 8),
-                    Foreground = (Brush)System.Windows.Application.Current.FindResource("Text")
+                    Foreground = (Brush)Application.Current.FindResource("Text")
                 };
                 Grid.SetRow(wirkung, i); Grid.SetColumn(wirkung, 1);
                 gitter.Children.Add(wirkung);
